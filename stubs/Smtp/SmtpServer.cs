@@ -1,0 +1,126 @@
+// 替身：邮件服务器。测试和示例用它代替公司的 SMTP 服务器：在 127.0.0.1 上收 SmtpClient 发来的邮件，
+// 每封邮件（收件人信封 + 原文）写成文件夹里的一个 .eml 文件，不转发。
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace SmtpStandIn
+{
+    public class SmtpServer
+    {
+        private readonly int _port;
+        private readonly string _folder;
+        private TcpListener _listener;
+        private int _count;
+
+        public SmtpServer(int port, string folder)
+        {
+            _port = port;
+            _folder = folder;
+        }
+
+        public void Start()
+        {
+            Directory.CreateDirectory(_folder);
+            _listener = new TcpListener(IPAddress.Loopback, _port);
+            _listener.Start();
+            Thread t = new Thread(Accept);
+            t.IsBackground = true;
+            t.Start();
+        }
+
+        public void Stop()
+        {
+            _listener.Stop();
+        }
+
+        private void Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    TcpClient client = _listener.AcceptTcpClient();
+                    Thread t = new Thread(delegate () { Serve(client); });
+                    t.IsBackground = true;
+                    t.Start();
+                }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            using (client)
+            using (NetworkStream stream = client.GetStream())
+            {
+                StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                StreamWriter writer = new StreamWriter(stream, Encoding.ASCII);
+                writer.NewLine = "\r\n";
+                writer.AutoFlush = true;
+                writer.WriteLine("220 localhost stand-in SMTP");
+                StringBuilder envelope = new StringBuilder();
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    string cmd = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line.ToUpperInvariant();
+                    if (cmd == "EHLO" || cmd == "HELO")
+                        writer.WriteLine("250 localhost");
+                    else if (cmd == "MAIL")
+                    {
+                        envelope.Length = 0;
+                        envelope.AppendLine("X-Envelope-From: " + line.Substring(10).Trim());
+                        writer.WriteLine("250 OK");
+                    }
+                    else if (cmd == "RCPT")
+                    {
+                        envelope.AppendLine("X-Envelope-To: " + line.Substring(8).Trim());
+                        writer.WriteLine("250 OK");
+                    }
+                    else if (cmd == "DATA")
+                    {
+                        writer.WriteLine("354 End data with <CR><LF>.<CR><LF>");
+                        StringBuilder data = new StringBuilder(envelope.ToString());
+                        while ((line = reader.ReadLine()) != null && line != ".")
+                            data.AppendLine(line.StartsWith("..") ? line.Substring(1) : line);
+                        int n = Interlocked.Increment(ref _count);
+                        string name = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_" + n.ToString() + ".eml";
+                        File.WriteAllText(Path.Combine(_folder, name), data.ToString(), Encoding.ASCII);
+                        writer.WriteLine("250 OK queued");
+                    }
+                    else if (cmd == "QUIT")
+                    {
+                        writer.WriteLine("221 Bye");
+                        break;
+                    }
+                    else
+                        writer.WriteLine("250 OK");
+                }
+            }
+        }
+    }
+
+    class Program
+    {
+        /// <summary>
+        /// mono Smtp.exe --port 2525 --dir 邮件文件夹
+        /// </summary>
+        static void Main(string[] args)
+        {
+            int port = 2525;
+            string dir = "mail";
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--port") port = int.Parse(args[i + 1]);
+                else if (args[i] == "--dir") dir = args[i + 1];
+            }
+            new SmtpServer(port, dir).Start();
+            Console.WriteLine("SMTP stand-in on 127.0.0.1:" + port + ", mail into " + Path.GetFullPath(dir));
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
