@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using Tiger.Common;
+using DALRAFEN.Properties;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Security.Cryptography;
@@ -63,11 +64,10 @@ namespace DALRAFEN
                 DataRow[] rows = dtRepl.Select("trtype='W'", "trshop");
                 if (rows != null && rows.Length > 0)
                 {
-                    // This loop covers every row of dtRepl, not only the trtype 'W' rows in
-                    // `rows`. `rows` only decides whether the loop runs at all.
-                    for (int j = 0; j < dtRepl.Rows.Count; j++)
+                    // This loop covers only the trtype 'W' rows in `rows`, sorted by shop.
+                    for (int j = 0; j < rows.Length; j++)
                     {
-                        string ltw = dtRepl.Rows[j]["trshop"].ToString();
+                        string ltw = rows[j]["trshop"].ToString();
                         // ltw is put into the filter without escaping quotes, unlike the values
                         // passed to SQL through SqlText.
                         DataRow[] detailRows = dtDetail.Select("tlindx=" + tlindx.ToString() + " and tlshop='" + ltw + "'");
@@ -286,9 +286,9 @@ namespace DALRAFEN
                 DataRow[] rows = dtRepl.Select("trtype='W'", "trshop");
                 if (rows != null && rows.Length > 0)
                 {
-                    for (int j = 0; j < dtRepl.Rows.Count; j++)
+                    for (int j = 0; j < rows.Length; j++)
                     {
-                        string ltw = dtRepl.Rows[j]["trshop"].ToString();
+                        string ltw = rows[j]["trshop"].ToString();
                         DataRow[] detailRows = dtDetail.Select("tlindx=" + tlindx.ToString() + " and tlshop='" + ltw + "'");
                         //生成缓存数据
                         DataTable Cache = SystemFunction.MakeCacheTable(3);

@@ -6,6 +6,7 @@ using System.Data.OleDb;
 using Microsoft.Office.Interop.Excel;
 using System.IO;
 using Tiger.Common;
+using DALRAFEN.Properties;
 
 using System.Xml;
 using ImageEit;
