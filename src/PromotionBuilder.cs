@@ -168,7 +168,7 @@ namespace DALRAFEN
 
                 // Blank rows are counted across the whole sheet, not only consecutive ones. The
                 // first four are skipped, and the fifth ends the read.
-                if (range.Value2 == null || range2.Value2 == null || range3.Value2 == null||range4==null)
+                if (range.Value2 == null || range2.Value2 == null || range3.Value2 == null||range4.Value2==null)
                 {
                     errCount++;
                     if (errCount < 5)
@@ -178,8 +178,8 @@ namespace DALRAFEN
                 }
 
                 skun = range.Value2.ToString().Trim();
-                price = decimal.Parse(range2.Value2.ToString().Trim());
-                qty = Convert.ToInt32(range3.Value2.ToString().Trim());
+                qty = Convert.ToInt32(range2.Value2.ToString().Trim());
+                price = decimal.Parse(range3.Value2.ToString().Trim());
                 amount = decimal.Parse(range4.Value2.ToString().Trim());
 
                 // A SKU that is not already in the promotion detail is ignored, so the import only
