@@ -732,13 +732,13 @@ namespace DALRAFEN
         public void ConfrimSkxfTxnt(string shop, string pikn)
         {
 
-            // The return order number is looked up from the pick number. es_vj_RT_getdata is given
-            // that number, but ConfirmData is given the pick number.
+            // The return order number is looked up from the pick number, and both
+            // es_vj_RT_getdata and ConfirmData are given that number.
             string rtxnt = GetConfrimTxnt(shop,pikn);  //退货订单号
             //创建出货订单
 
             DataSet dsTmp = Instance.GetConfirmData(shop, rtxnt);
-            Instance.ConfirmData(shop, pikn, dsTmp);
+            Instance.ConfirmData(shop, rtxnt, dsTmp);
         }
 
         /// <summary>
