@@ -4,6 +4,7 @@ namespace DALRAFEN.Properties
     /// 应用程序设置：各数据库的连接字符串，由调用程序配置文件的
     /// applicationSettings/DALRAFEN.Properties.Settings 节给出
     /// </summary>
+    [global::System.Configuration.SettingsProvider(typeof(global::Tiger.Common.AppConfigSettingsProvider))]
     internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
     {
         private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
