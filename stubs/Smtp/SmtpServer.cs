@@ -73,12 +73,12 @@ namespace SmtpStandIn
                     else if (cmd == "MAIL")
                     {
                         envelope.Length = 0;
-                        envelope.AppendLine("X-Envelope-From: " + line.Substring(10).Trim());
+                        envelope.Append("X-Envelope-From: " + line.Substring(10).Trim()).Append("\r\n");
                         writer.WriteLine("250 OK");
                     }
                     else if (cmd == "RCPT")
                     {
-                        envelope.AppendLine("X-Envelope-To: " + line.Substring(8).Trim());
+                        envelope.Append("X-Envelope-To: " + line.Substring(8).Trim()).Append("\r\n");
                         writer.WriteLine("250 OK");
                     }
                     else if (cmd == "DATA")
@@ -86,7 +86,7 @@ namespace SmtpStandIn
                         writer.WriteLine("354 End data with <CR><LF>.<CR><LF>");
                         StringBuilder data = new StringBuilder(envelope.ToString());
                         while ((line = reader.ReadLine()) != null && line != ".")
-                            data.AppendLine(line.StartsWith("..") ? line.Substring(1) : line);
+                            data.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
                         int n = Interlocked.Increment(ref _count);
                         string name = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_" + n.ToString() + ".eml";
                         File.WriteAllText(Path.Combine(_folder, name), data.ToString(), Encoding.ASCII);
