@@ -23,7 +23,7 @@ namespace Tiger.Common
         }
 
         /// <summary>
-        /// 把表的行按列顺序存进该数据库的缓存表 vjcach（新的 caindx，行号 carown 从 1 起），
+        /// 把表的行按列顺序存进该数据库的缓存表 vjcach（caindx 取自计数器 vjcseq，每次调用一个新号，行号 carown 从 1 起），
         /// 返回 caindx；存储过程按这个号读取。列数不限，缓存表缺的列自动加上
         /// </summary>
         public static int SaveCacheTable(DataTable table, string connectionString)
@@ -41,7 +41,9 @@ namespace Tiger.Common
 
                 using (SqlTransaction tran = conn.BeginTransaction())
                 {
-                    SqlCommand cmd = new SqlCommand("select coalesce(max(caindx),0)+1 from vjcach", conn, tran);
+                    SqlCommand cmd = new SqlCommand("update vjcseq set csindx = csindx + 1", conn, tran);
+                    cmd.ExecuteNonQuery();
+                    cmd = new SqlCommand("select csindx from vjcseq", conn, tran);
                     int index = Convert.ToInt32(cmd.ExecuteScalar());
 
                     StringBuilder names = new StringBuilder("caindx,carown");

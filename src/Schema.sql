@@ -1,6 +1,9 @@
 -- DALRAFEN 自己的表：缓存表和强类型 DataSet 用到的表（最简单可用的结构）
 -- 缓存表 vjcach：SystemFunction.SaveCacheTable 按 caindx 存一批行，列 ca1..caN 按需要自动添加
 create table vjcach (caindx int not null, carown int not null, primary key (caindx, carown));
+-- 缓存号计数器 vjcseq：只有一行，SaveCacheTable 在同一事务里加一再读出，空表也占一个号
+create table vjcseq (csindx int not null);
+insert into vjcseq values (0);
 -- VJChangePrice 变价单
 create table vjchph (chshop nvarchar(10) not null, chtxnt nvarchar(20) not null, chremk nvarchar(200), chuser nvarchar(20), chfdat datetime, chtdat datetime, primary key (chshop, chtxnt));
 create table vjchpd (cdshop nvarchar(10) not null, cdtxnt nvarchar(20) not null, cdskun nvarchar(30) not null, cdscpr decimal(18,2), cdcomi decimal(18,2), primary key (cdshop, cdtxnt, cdskun));

@@ -105,6 +105,14 @@ namespace DALRAFEN.Tests
             Assert.Equal(new[] { "CID05|W5R'9|CID05|DCID05CA199", "CID05|W5R'9|CW003|DCW003CID05", "CID05|W5R'9|CA198|DCA198CID05" },
                 Db.Calls("eshop", "es_vj_RT_Updatevjrxfh"));
             Marked("CID05", "W5R'9");
+
+            // 没有出货单：空的出货单缓存也有自己的号，不与退货明细的号相同
+            Db.Recorder("eshop", "es_vj_RT_Getskxfh", 2, "select 'X' as toxfih where 1=0");
+            B.GetConfirmData("CID05", "W5R'9");
+            a = Db.Calls("Tiger0", "es_vj_RT_getdata").Last().Split('|');
+            Assert.NotEqual(a[1], a[2]);
+            Assert.Equal("", Cache("Tiger0", a[1]));
+            Assert.Equal("S1,R,3;S3,I,5", Cache("Tiger0", a[2]));
         }
 
         // J43：非订单退货：明细缓存到本店的库，出货单给 CA19B，记下单号；没有明细返回 null，头照样标 Y
