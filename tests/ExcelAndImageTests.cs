@@ -52,7 +52,7 @@ namespace DALRAFEN.Tests
             Assert.Equal(small, ReplBuilder.Instance.CheckSize(small));
         }
 
-        // J12：URL 列里的 http: 链接变成图片，URL 单元格清空，工作簿保存
+        // J12：URL 列里的 http: 链接变成图片，URL 单元格清空，工作簿保存；SaveAs 的副本原样保存，图片还在
         [Fact]
         public void InsertPictures_PutsHttpPicturesAndClearsUrlCells()
         {
@@ -86,6 +86,8 @@ namespace DALRAFEN.Tests
             ExcelAdpter excel = new ExcelAdpter();
             excel.Open(book);
             excel.InsertPictures(1, 2, 1, 2, 40, 40);
+            string copy = Path.Combine(dir, "copy.xls");
+            excel.SaveAs(copy);
             excel.Dispose();
             listener.Stop();
 
@@ -98,6 +100,8 @@ namespace DALRAFEN.Tests
                 Assert.Equal("", s.GetRow(1).GetCell(1) == null ? "" : s.GetRow(1).GetCell(1).ToString());
                 Assert.Equal("keep", s.GetRow(2).GetCell(1).StringCellValue);
             }
+            using (FileStream fs = File.OpenRead(copy))
+                Assert.Equal(1, WorkbookFactory.Create(fs).GetAllPictures().Count);
         }
     }
 }

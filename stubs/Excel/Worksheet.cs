@@ -30,7 +30,8 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Worksheet(Workbook book, ISheet sheet)
         {
-            Book = book; Sheet = sheet;
+            Book = book;
+            Sheet = sheet;
             MaxRows = book.Book.SpreadsheetVersion.MaxRows;
             MaxCols = book.Book.SpreadsheetVersion.MaxColumns;
         }
@@ -50,7 +51,8 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Width (col) or height (row) in points of a 0-based column or row.</summary>
         internal double Size(int index, bool col)
         {
-            if (col) return Sheet.IsColumnHidden(index) ? 0 : Sheet.GetColumnWidthInPixels(index) * 0.75;
+            if (col)
+                return Sheet.IsColumnHidden(index) ? 0 : Sheet.GetColumnWidthInPixels(index) * 0.75;
             IRow r = Sheet.GetRow(index);
             return r == null ? Sheet.DefaultRowHeightInPoints : r.ZeroHeight ? 0 : r.HeightInPoints;
         }
@@ -59,7 +61,8 @@ namespace Microsoft.Office.Interop.Excel
         internal double Offset(int index, bool col)
         {
             double sum = 0;
-            for (int i = 0; i < index; i++) sum += Size(i, col);
+            for (int i = 0; i < index; i++)
+                sum += Size(i, col);
             return sum;
         }
 
@@ -72,7 +75,11 @@ namespace Microsoft.Office.Interop.Excel
             {
                 size = Size(i, col);
                 // 0.001 of slack because callers pass positions as float.
-                if (pos + 0.001 < sum + size || i == last) { inside = Math.Max(0, Math.Min(pos - sum, size)); return i; }
+                if (pos + 0.001 < sum + size || i == last)
+                {
+                    inside = Math.Max(0, Math.Min(pos - sum, size));
+                    return i;
+                }
                 sum += size;
             }
         }
@@ -86,7 +93,13 @@ namespace Microsoft.Office.Interop.Excel
         private readonly long _count;
         private readonly int Row, Column;
 
-        internal Range(Worksheet ws, int row, int col, long count) { _ws = ws; Row = row; Column = col; _count = count; }
+        internal Range(Worksheet ws, int row, int col, long count)
+        {
+            _ws = ws;
+            Row = row;
+            Column = col;
+            _count = count;
+        }
 
         public int Count { get { return (int)Math.Min(_count, int.MaxValue); } }
 
@@ -110,12 +123,18 @@ namespace Microsoft.Office.Interop.Excel
         private ICell Cell(bool create)
         {
             IRow r = _ws.Sheet.GetRow(Row - 1);
-            if (r == null) { if (!create) return null; r = _ws.Sheet.CreateRow(Row - 1); }
+            if (r == null)
+            {
+                if (!create)
+                    return null;
+                r = _ws.Sheet.CreateRow(Row - 1);
+            }
             ICell c = r.GetCell(Column - 1);
             return c == null && create ? r.CreateCell(Column - 1) : c;
         }
 
-        /// <summary>null when empty; string, double (dates too, as OLE serials), bool, or an int error code.</summary>
+        /// <summary>null when empty; string, double (dates too, as OLE serials), bool, or an int error code.
+        /// Callers set strings and numbers; null or "" clears the cell.</summary>
         public object Value2
         {
             get { return ValueOf(Cell(false)); }
@@ -124,27 +143,24 @@ namespace Microsoft.Office.Interop.Excel
                 if (value == null || value is DBNull || value as string == "")
                 {
                     ICell old = Cell(false);
-                    if (old != null) old.SetBlank();
+                    if (old != null)
+                        old.SetBlank();
                     return;
                 }
                 ICell c = Cell(true);
-                if (c.CellType == CellType.Formula) c.SetBlank();
-                if (value is string) c.SetCellValue((string)value);
-                else if (value is bool) c.SetCellValue((bool)value);
-                else if (value is DateTime)
-                {
-                    c.SetCellValue(((DateTime)value).ToOADate());
-                    if (!DateUtil.IsCellDateFormatted(c)) c.CellStyle = _ws.Book.DateStyle();
-                }
-                else if (value is IConvertible && !(value is char))
+                if (c.CellType == CellType.Formula)
+                    c.SetBlank();
+                if (value is string)
+                    c.SetCellValue((string)value);
+                else
                     c.SetCellValue(Convert.ToDouble(value, CultureInfo.InvariantCulture));
-                else c.SetCellValue(value.ToString());
             }
         }
 
         internal static object ValueOf(ICell c)
         {
-            if (c == null) return null;
+            if (c == null)
+                return null;
             switch (c.CellType == CellType.Formula ? c.CachedFormulaResultType : c.CellType)
             {
                 case CellType.String: return c.StringCellValue;
@@ -162,8 +178,10 @@ namespace Microsoft.Office.Interop.Excel
             get
             {
                 ICell c = Cell(false);
-                if (c == null) return "";
-                if (c.CellType != CellType.Formula) return Formatter.FormatCellValue(c);
+                if (c == null)
+                    return "";
+                if (c.CellType != CellType.Formula)
+                    return Formatter.FormatCellValue(c);
                 switch (c.CachedFormulaResultType)
                 {
                     case CellType.Numeric:
@@ -194,7 +212,10 @@ namespace Microsoft.Office.Interop.Excel
     public class Shapes
     {
         private readonly Worksheet _ws;
-        internal Shapes(Worksheet ws) { _ws = ws; }
+        internal Shapes(Worksheet ws)
+        {
+            _ws = ws;
+        }
 
         /// <summary>Loads the picture from an http(s) URL or a file and anchors it over the cells covering
         /// (left, top, width, height) in points. Links are never kept: the bytes go into the workbook.</summary>
@@ -204,36 +225,43 @@ namespace Microsoft.Office.Interop.Excel
             byte[] data;
             Uri uri;
             if (Uri.TryCreate(fileName, UriKind.Absolute, out uri) && !uri.IsFile)
-                using (var wc = new WebClient()) data = wc.DownloadData(uri);
+            {
+                using (WebClient wc = new WebClient())
+                {
+                    data = wc.DownloadData(uri);
+                }
+            }
             else
                 data = File.ReadAllBytes(fileName);
 
             PictureType type = PictureType.PNG;
-            if (data.Length > 2 && data[0] == 0xFF && data[1] == 0xD8) type = PictureType.JPEG;
+            if (data.Length > 2 && data[0] == 0xFF && data[1] == 0xD8)
+                type = PictureType.JPEG;
             else if (!(data.Length > 4 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G'))
                 data = ToPng(data); // GIF, BMP and anything else System.Drawing reads
 
             IWorkbook wb = _ws.Book.Book;
             int pic = wb.AddPicture(data, type);
-            var drawing = _ws.Sheet.DrawingPatriarch ?? _ws.Sheet.CreateDrawingPatriarch();
+            IDrawing drawing = _ws.Sheet.DrawingPatriarch ?? _ws.Sheet.CreateDrawingPatriarch();
             bool hssf = wb is HSSFWorkbook;
             double ix1, sx1, iy1, sy1, ix2, sx2, iy2, sy2;
-            int c1 = _ws.Locate(left, true, out ix1, out sx1), r1 = _ws.Locate(top, false, out iy1, out sy1);
+            int c1 = _ws.Locate(left, true, out ix1, out sx1);
+            int r1 = _ws.Locate(top, false, out iy1, out sy1);
             int c2 = _ws.Locate(left + width, true, out ix2, out sx2);
             int r2 = _ws.Locate(top + height, false, out iy2, out sy2);
             // HSSF offsets are fractions of the cell (1024 across, 256 down); XSSF offsets are EMUs.
             Func<double, double, int, int> off = (inside, size, scale) =>
                 hssf ? (size > 0 ? (int)(inside / size * (scale - 1)) : 0) : (int)(inside * 12700);
-            var anchor = drawing.CreateAnchor(off(ix1, sx1, 1024), off(iy1, sy1, 256), off(ix2, sx2, 1024),
+            IClientAnchor anchor = drawing.CreateAnchor(off(ix1, sx1, 1024), off(iy1, sy1, 256), off(ix2, sx2, 1024),
                 off(iy2, sy2, 256), c1, r1, c2, r2);
             return drawing.CreatePicture(anchor, pic);
         }
 
         private static byte[] ToPng(byte[] data)
         {
-            using (var input = new MemoryStream(data))
-            using (var image = System.Drawing.Image.FromStream(input))
-            using (var output = new MemoryStream())
+            using (MemoryStream input = new MemoryStream(data))
+            using (System.Drawing.Image image = System.Drawing.Image.FromStream(input))
+            using (MemoryStream output = new MemoryStream())
             {
                 image.Save(output, ImageFormat.Png);
                 return output.ToArray();
