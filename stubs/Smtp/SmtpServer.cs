@@ -1,4 +1,4 @@
-// 替身：邮件服务器。测试和示例用它代替公司的 SMTP 服务器：在 127.0.0.1 上收 SmtpClient 发来的邮件，
+// 替身：邮件服务器。测试用它代替公司的 SMTP 服务器：在 127.0.0.1 上收 SmtpClient 发来的邮件，
 // 每封邮件（收件人信封 + 原文）写成文件夹里的一个 .eml 文件，不转发。
 using System;
 using System.IO;
@@ -32,11 +32,6 @@ namespace SmtpStandIn
             t.Start();
         }
 
-        public void Stop()
-        {
-            _listener.Stop();
-        }
-
         private void Accept()
         {
             try
@@ -50,7 +45,6 @@ namespace SmtpStandIn
                 }
             }
             catch (SocketException) { }
-            catch (ObjectDisposedException) { }
         }
 
         private void Serve(TcpClient client)
@@ -101,26 +95,6 @@ namespace SmtpStandIn
                         writer.WriteLine("250 OK");
                 }
             }
-        }
-    }
-
-    class Program
-    {
-        /// <summary>
-        /// mono Smtp.exe --port 2525 --dir 邮件文件夹
-        /// </summary>
-        static void Main(string[] args)
-        {
-            int port = 2525;
-            string dir = "mail";
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                if (args[i] == "--port") port = int.Parse(args[i + 1]);
-                else if (args[i] == "--dir") dir = args[i + 1];
-            }
-            new SmtpServer(port, dir).Start();
-            Console.WriteLine("SMTP stand-in on 127.0.0.1:" + port + ", mail into " + Path.GetFullPath(dir));
-            Thread.Sleep(Timeout.Infinite);
         }
     }
 }

@@ -59,7 +59,6 @@ namespace SqlServerStandIn
     class SqliteDb : IDisposable
     {
         IntPtr _h;
-        static readonly Regex SetStmt = new Regex(@"\G\s*set\s+[^;\r\n]*;?", RegexOptions.IgnoreCase);
         static readonly Regex FirstWord = new Regex(@"^\s*(?:(?:--[^\n]*(?:\n|$)|/\*.*?\*/)\s*)*(\w*)", RegexOptions.Singleline);
 
         public SqliteDb(string path)
@@ -107,8 +106,6 @@ namespace SqlServerStandIn
                 int off = 0;
                 while (off < sql.Length)
                 {
-                    Match set = SetStmt.Match(sql, off);   // T-SQL 的 SET 选项：忽略
-                    if (set.Success) { off += set.Length; continue; }
                     IntPtr start = new IntPtr(buf.ToInt64() + off * 2), stmt, tail;
                     if (Native.sqlite3_prepare16_v2(_h, start, -1, out stmt, out tail) != 0)
                         throw new SqliteException(Error());

@@ -1,7 +1,6 @@
 // 替身：SQL Server（测试和示例用）。在 127.0.0.1 上讲 TDS 7.4（够 Mono 的 System.Data.SqlClient 用），
 // 每个数据库是 dataDir 里的一个 SQLite 文件 <Name>.db；每个连接一个线程、一个 SQLite 连接。
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -14,8 +13,6 @@ namespace SqlServerStandIn
         readonly int _port;
         readonly string _dir;
         TcpListener _listener;
-        volatile bool _stopped;
-        readonly List<TcpClient> _clients = new List<TcpClient>();
 
         public TdsServer(int port, string dataDir)
         {
@@ -30,17 +27,6 @@ namespace SqlServerStandIn
             _listener = new TcpListener(IPAddress.Loopback, _port);
             _listener.Start();
             new Thread(Accept) { IsBackground = true, Name = "tds-accept" }.Start();
-        }
-
-        public void Stop()
-        {
-            _stopped = true;
-            if (_listener != null) _listener.Stop();
-            lock (_clients)
-            {
-                foreach (TcpClient c in _clients) try { c.Close(); } catch { }
-                _clients.Clear();
-            }
         }
 
         /// <summary>直接在某个数据库上执行 SQLite 脚本（多条语句），出错抛异常</summary>
@@ -64,19 +50,13 @@ namespace SqlServerStandIn
 
         void Accept()
         {
-            while (!_stopped)
+            while (true)
             {
                 TcpClient c;
                 try { c = _listener.AcceptTcpClient(); }
-                catch { if (_stopped) return; continue; }
+                catch (SocketException) { continue; }
                 c.NoDelay = true;
-                lock (_clients) _clients.Add(c);
-                TdsSession s = new TdsSession(this, c);
-                new Thread(() =>
-                {
-                    try { s.Run(); }
-                    finally { lock (_clients) _clients.Remove(c); }
-                }) { IsBackground = true, Name = "tds-session" }.Start();
+                new Thread(new TdsSession(this, c).Run) { IsBackground = true, Name = "tds-session" }.Start();
             }
         }
     }

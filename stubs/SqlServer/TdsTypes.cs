@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -12,7 +11,7 @@ namespace SqlServerStandIn
     partial class TdsSession
     {
         const int I4 = 0, I8 = 1, BIT = 2, DEC = 3, FLT = 4, DT = 5, STR = 6, MAX = 7;
-        static readonly DateTime Epoch1900 = new DateTime(1900, 1, 1), Epoch1 = new DateTime(1, 1, 1);
+        static readonly DateTime Epoch1900 = new DateTime(1900, 1, 1);
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         static readonly Regex PrecScale = new Regex(@"\(\s*(\d+)\s*(?:,\s*(\d+))?");
         static readonly string[] DateFormats = BuildDateFormats();
@@ -30,7 +29,7 @@ namespace SqlServerStandIn
             return f.ToArray();
         }
 
-        // ---- RPC 参数值 ----
+        // ---- RPC 参数值：库和它的 TableAdapter 只发 nvarchar、int、datetime、decimal ----
 
         static object ReadValue(byte[] m, ref int p)
         {
@@ -38,21 +37,12 @@ namespace SqlServerStandIn
             int n;
             switch (t)
             {
-                case 0x1F: return null;
-                case 0x30: case 0x32: return (long)m[p++];
-                case 0x34: p += 2; return (long)BitConverter.ToInt16(m, p - 2);
-                case 0x38: p += 4; return (long)BitConverter.ToInt32(m, p - 4);
-                case 0x7F: p += 8; return BitConverter.ToInt64(m, p - 8);
-                case 0x3B: p += 4; return (double)BitConverter.ToSingle(m, p - 4);
-                case 0x3E: p += 8; return BitConverter.ToDouble(m, p - 8);
-                case 0x3C: p += 8; return Fixed(0x6E, m, p - 8, 8);
-                case 0x7A: p += 4; return Fixed(0x6E, m, p - 4, 4);
-                case 0x3D: p += 8; return Fixed(0x6F, m, p - 8, 8);
-                case 0x3A: p += 4; return Fixed(0x6F, m, p - 4, 4);
-                case 0x24: case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F:
+                case 0x26: case 0x6F:
                     p++; n = m[p++]; p += n;
-                    return n == 0 ? null : Fixed(t, m, p - n, n);
-                case 0x6A: case 0x6C:
+                    if (n == 0) return null;
+                    if (t == 0x26) return BitConverter.ToInt32(m, p - n);
+                    return Epoch1900.AddDays(BitConverter.ToInt32(m, p - 8)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(m, p - 4) * 10 / 3.0));
+                case 0x6C:
                     {
                         p += 2; byte scale = m[p++]; n = m[p++]; p += n;
                         if (n == 0) return null;
@@ -60,74 +50,13 @@ namespace SqlServerStandIn
                             hi = n > 9 ? BitConverter.ToInt32(m, p - n + 9) : 0;
                         return new decimal(lo, mid, hi, m[p - n] == 0, scale);
                     }
-                case 0x28:
-                    n = m[p++]; p += n;
-                    return n == 0 ? null : (object)Epoch1.AddDays(m[p - 3] | m[p - 2] << 8 | m[p - 1] << 16);
-                case 0x29: case 0x2A: case 0x2B:
-                    {
-                        int scale = m[p++]; n = m[p++]; p += n;
-                        if (n == 0) return null;
-                        int tl = t == 0x29 ? n : t == 0x2A ? n - 3 : n - 5, o = p - n;
-                        long units = 0;
-                        for (int i = tl - 1; i >= 0; i--) units = units << 8 | m[o + i];
-                        for (int i = scale; i < 7; i++) units *= 10;
-                        if (t == 0x29) return new TimeSpan(units).ToString();
-                        DateTime d = Epoch1.AddDays(m[o + tl] | m[o + tl + 1] << 8 | m[o + tl + 2] << 16).AddTicks(units);
-                        return t == 0x2B ? d.AddMinutes(BitConverter.ToInt16(m, o + tl + 3)) : d;
-                    }
-                case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD:
-                    {
-                        int max = U16(m, ref p);
-                        bool chars = t != 0xA5 && t != 0xAD;
-                        if (chars) p += 5;
-                        byte[] b;
-                        if (max == 0xFFFF) b = Plp(m, ref p);
-                        else if ((n = U16(m, ref p)) == 0xFFFF) b = null;
-                        else { b = new byte[n]; Buffer.BlockCopy(m, p, b, 0, n); p += n; }
-                        if (b == null || !chars) return b;
-                        return t >= 0xE7 ? Encoding.Unicode.GetString(b) : Encoding.UTF8.GetString(b);
-                    }
-                case 0x22: case 0x23: case 0x63:
-                    {
-                        p += t == 0x22 ? 4 : 9;
-                        n = BitConverter.ToInt32(m, p); p += 4;
-                        if (n < 0) return null;
-                        p += n;
-                        if (t == 0x22) { byte[] b = new byte[n]; Buffer.BlockCopy(m, p - n, b, 0, n); return b; }
-                        return t == 0x63 ? Encoding.Unicode.GetString(m, p - n, n) : Encoding.UTF8.GetString(m, p - n, n);
-                    }
+                case 0xE7:
+                    p += 7;   // 最大长度和排序规则
+                    if ((n = U16(m, ref p)) == 0xFFFF) return null;
+                    p += n;
+                    return Encoding.Unicode.GetString(m, p - n, n);
                 default: throw new TdsError(50000, "Unsupported parameter type 0x" + t.ToString("X2") + ".");
             }
-        }
-
-        static object Fixed(byte t, byte[] m, int o, int n)
-        {
-            switch (t)
-            {
-                case 0x26: return n == 1 ? m[o] : n == 2 ? BitConverter.ToInt16(m, o) : n == 4 ? BitConverter.ToInt32(m, o) : BitConverter.ToInt64(m, o);
-                case 0x68: return m[o] != 0 ? 1L : 0L;
-                case 0x6D: return n == 4 ? BitConverter.ToSingle(m, o) : BitConverter.ToDouble(m, o);
-                case 0x6E:
-                    return (n == 4 ? BitConverter.ToInt32(m, o) : (long)BitConverter.ToInt32(m, o) << 32 | BitConverter.ToUInt32(m, o + 4)) / 10000m;
-                case 0x6F:
-                    if (n == 4) return Epoch1900.AddDays(BitConverter.ToUInt16(m, o)).AddMinutes(BitConverter.ToUInt16(m, o + 2));
-                    return Epoch1900.AddDays(BitConverter.ToInt32(m, o)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(m, o + 4) * 10 / 3.0));
-                default:
-                    byte[] g = new byte[16];
-                    Buffer.BlockCopy(m, o, g, 0, 16);
-                    return new Guid(g).ToString();
-            }
-        }
-
-        static byte[] Plp(byte[] m, ref int p)
-        {
-            ulong total = BitConverter.ToUInt64(m, p);
-            p += 8;
-            if (total == ulong.MaxValue) return null;
-            MemoryStream s = new MemoryStream();
-            for (int n; (n = BitConverter.ToInt32(m, p)) != 0; p += n) { p += 4; s.Write(m, p, n); }
-            p += 4;
-            return s.ToArray();
         }
 
         // ---- 结果 ----
