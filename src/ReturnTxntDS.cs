@@ -46,8 +46,6 @@ namespace DALRAFEN
         {
             internal vjrtnhRow(DataRowBuilder builder) : base(builder) { }
 
-            public string rhshop { get { return Get<string>("rhshop"); } set { Set("rhshop", value); } }
-            public string rhtxnt { get { return Get<string>("rhtxnt"); } set { Set("rhtxnt", value); } }
             public DateTime rhcdat { get { return Get<DateTime>("rhcdat"); } set { Set("rhcdat", value); } }
             public string rhstat { get { return Get<string>("rhstat"); } set { Set("rhstat", value); } }
             public string rhtype { get { return Get<string>("rhtype"); } set { Set("rhtype", value); } }
@@ -126,11 +124,6 @@ namespace DALRAFEN
         public class vjreturnRow : TypedRow
         {
             internal vjreturnRow(DataRowBuilder builder) : base(builder) { }
-
-            public string rtshop { get { return Get<string>("rtshop"); } set { Set("rtshop", value); } }
-            public string rttxnt { get { return Get<string>("rttxnt"); } set { Set("rttxnt", value); } }
-            public string rtskun { get { return Get<string>("rtskun"); } set { Set("rtskun", value); } }
-            public int rtquty { get { return Get<int>("rtquty"); } set { Set("rtquty", value); } }
         }
     }
 }

@@ -44,8 +44,6 @@ namespace DALRAFEN
         {
             internal vjchphRow(DataRowBuilder builder) : base(builder) { }
 
-            public string chshop { get { return Get<string>("chshop"); } set { Set("chshop", value); } }
-            public string chtxnt { get { return Get<string>("chtxnt"); } set { Set("chtxnt", value); } }
             public string chremk { get { return Get<string>("chremk"); } set { Set("chremk", value); } }
             public string chuser { get { return Get<string>("chuser"); } set { Set("chuser", value); } }
             public DateTime chfdat { get { return Get<DateTime>("chfdat"); } set { Set("chfdat", value); } }

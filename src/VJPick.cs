@@ -47,8 +47,6 @@ namespace DALRAFEN
         {
             internal vjpikhRow(DataRowBuilder builder) : base(builder) { }
 
-            public string phshop { get { return Get<string>("phshop"); } set { Set("phshop", value); } }
-            public string phtxnt { get { return Get<string>("phtxnt"); } set { Set("phtxnt", value); } }
             public DateTime phdate { get { return Get<DateTime>("phdate"); } set { Set("phdate", value); } }
             public string phtran { get { return Get<string>("phtran"); } set { Set("phtran", value); } }
             public string phcont { get { return Get<string>("phcont"); } set { Set("phcont", value); } }
@@ -105,7 +103,6 @@ namespace DALRAFEN
             internal vjstatRow(DataRowBuilder builder) : base(builder) { }
 
             public int psiden { get { return Get<int>("psiden"); } set { Set("psiden", value); } }
-            public string psdesc { get { return Get<string>("psdesc"); } set { Set("psdesc", value); } }
         }
     }
 }

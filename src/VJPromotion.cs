@@ -43,8 +43,6 @@ namespace DALRAFEN
         {
             internal vjprmhRow(DataRowBuilder builder) : base(builder) { }
 
-            public string phshop { get { return Get<string>("phshop"); } set { Set("phshop", value); } }
-            public string phtxnt { get { return Get<string>("phtxnt"); } set { Set("phtxnt", value); } }
             public DateTime phfrdt { get { return Get<DateTime>("phfrdt"); } set { Set("phfrdt", value); } }
             public DateTime phtodt { get { return Get<DateTime>("phtodt"); } set { Set("phtodt", value); } }
             public string phremk { get { return Get<string>("phremk"); } set { Set("phremk", value); } }
@@ -96,9 +94,6 @@ namespace DALRAFEN
         public class vjpstaRow : TypedRow
         {
             internal vjpstaRow(DataRowBuilder builder) : base(builder) { }
-
-            public int psiden { get { return Get<int>("psiden"); } set { Set("psiden", value); } }
-            public string psdesc { get { return Get<string>("psdesc"); } set { Set("psdesc", value); } }
         }
     }
 }

@@ -35,9 +35,6 @@ namespace DALRAFEN
         public class vjrephRow : TypedRow
         {
             internal vjrephRow(DataRowBuilder builder) : base(builder) { }
-
-            public string vhshop { get { return Get<string>("vhshop"); } set { Set("vhshop", value); } }
-            public string vhtxnt { get { return Get<string>("vhtxnt"); } set { Set("vhtxnt", value); } }
         }
 
         /// <summary>
@@ -73,7 +70,6 @@ namespace DALRAFEN
             public string vlskun { get { return Get<string>("vlskun"); } set { Set("vlskun", value); } }
             public int vlquty { get { return Get<int>("vlquty"); } set { Set("vlquty", value); } }
             public string vlnews { get { return Get<string>("vlnews"); } set { Set("vlnews", value); } }
-            public string vlproc { get { return Get<string>("vlproc"); } set { Set("vlproc", value); } }
         }
     }
 }

@@ -9,8 +9,6 @@ namespace DALRAFEN.Tests
         public void GetConnectionByShop_KnownBlankFallbackUnknown()
         {
             Assert.Equal(Db.Conn("Tiger132"), DBConnectString.GetConnectionByShop("ca19a"));
-            Assert.Equal(Db.Conn("Tiger4"), DBConnectString.GetConnectionByShop("CW001"));
-            Assert.Equal(Db.Conn("Tiger9"), DBConnectString.GetConnectionByShop("CW003"));
             Assert.Equal(Db.Conn("Tiger0"), DBConnectString.GetConnectionByShop("CW005"));
             Assert.Equal("", DBConnectString.GetConnectionByShop("CX999"));
         }

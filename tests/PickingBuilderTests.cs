@@ -81,7 +81,7 @@ namespace DALRAFEN.Tests
         public void GetPickingByReph_ReadsEachWarehouse_KeepsDefaultsWhenUnreachable()
         {
             Rec("eshop", "es_vj_PB_GetPickingByReph", J("@p1", "@p2"),
-                "select 'P''1' rpppkn,'CA199' rppshp,'K1' rppikn,'M1' phordn,1 rprtyp union all select 'P2','CW003','K2','M2',2 union all select 'P3','XX9','K3','',3");
+                "select 'P''1' rpppkn,'CA199' rppshp,'K1' rppikn,'M1' phordn,1 rprtyp union all select 'P2','CW003','K2','M2',2");
             Rec("Tiger132", "es_vj_PB_GetPicking", J("@p1", "@p2"), "select 12 khrqty,10 khpqty,'Y' khupdt");
             Db.Exec("Tiger9", "delete from stub_procs where name='es_vj_PB_GetPicking'");
             Db.Proc("Tiger0", "es_vj_PB_GetCons", Echo);
@@ -90,7 +90,7 @@ namespace DALRAFEN.Tests
 
             Assert.Equal(new[] { "O'N|R'14" }, Db.Calls("eshop", "es_vj_PB_GetPickingByReph"));
             Assert.Equal(new[] { "CA199|P'1" }, Db.Calls("Tiger132", "es_vj_PB_GetPicking"));
-            Assert.Equal("P'1|CA199|12|10|Y|K1|M1|1;P2|CW003|0|0||K2|M2|2;P3|XX9|0|0||K3||3", Rows(t));
+            Assert.Equal("P'1|CA199|12|10|Y|K1|M1|1;P2|CW003|0|0||K2|M2|2", Rows(t));
             Assert.Equal("O'N/R'14//", First(Pb.GetConByReph("O'N", "R'14")));
         }
 

@@ -43,8 +43,8 @@ namespace DALRAFEN.Tests
             Db.Exec("eshop", "delete from vjpsta; insert into vjpsta values (2,'b'), (1,'a')");
             VJPromotion.vjpstaDataTable s = P.GetPromotionState();
             Assert.Equal(2, s.Count);
-            Assert.Equal("a", s[0].psdesc);
-            Assert.Equal(2, s[1].psiden);
+            Assert.Equal("a", s[0]["psdesc"]);
+            Assert.Equal(2, s[1]["psiden"]);
         }
 
         static string Book(string l2, bool dates, int qty)

@@ -68,7 +68,7 @@ namespace DALRAFEN.Tests
             Assert.Equal("u'", got.vjrtnh.Single().rhuser);
             Assert.Equal("S1:3:Y S2:1:", string.Join(" ", got.vjrtnd.Select(r => r.rdskun + ":" + r.rdquty + ":" + r.rdinvy)));
             Assert.Equal("P'1", got.vjrpkn.Single().rppikn);
-            Assert.Equal(4, got.vjreturn.Single().rtquty);
+            Assert.Equal(4, got.vjreturn.Single()["rtquty"]);
 
             B.CleanVjrtnd("O'N", "W5R'1");
             Assert.Equal(0, B.GetVjrtnd("O'N", "W5R'1").Count);
