@@ -2421,10 +2421,10 @@ namespace DALRAFEN
 
         protected DataSet DoOleSql(string sql, string filename)
         {
-            // Jet 4.0 opens only the old .xls format. HDR=no means the first row is read as data,
-            // not as column names.
+            // Jet 4.0 opens only the old .xls format. HDR=yes means the first row names the
+            // columns (FromShop, Tsku, Tquty, Tnew) that ImportNormalTxnt reads.
             string strPath = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filename +
-                        "; Extended Properties='Excel 8.0;HDR=no;IMEX=0'";
+                        "; Extended Properties='Excel 8.0;HDR=yes;IMEX=0'";
 
             OleDbDataAdapter da = new OleDbDataAdapter(sql, strPath);
             DataSet ds = new DataSet();
