@@ -176,7 +176,7 @@ namespace DALRAFEN
             {
                 DataSet dsResult = DBClient.GetDBData(strsql, connectionstring);
                 // The first cell of the first result table is taken as the new picking number. An
-                // empty result throws, and the catch below absorbs it.
+                // empty result throws, and the catch below passes it on.
                 string picking = dsResult.Tables[0].Rows[0][0].ToString();                
                 dtPickingRst.Rows.Add(new object[]
                     {
@@ -190,6 +190,7 @@ namespace DALRAFEN
             }
             catch (Exception)
             { 
+                throw;
             }
         }
 
@@ -320,12 +321,12 @@ namespace DALRAFEN
                                     + "," + tlindx.ToString();
                                 DBClient.NonQuery(strsql, Settings.Default.eshopConnectionString);
                                 // This runs only after es_vj_PB_UpdateReplPick succeeds; any
-                                // failure in the try skips the rest for this warehouse.
+                                // failure in the try is passed on to the caller.
                                 strsql = "es_vj_PB_Updatevjconh '" + SqlText(psshop) + "','" + SqlText(psreph) + "'," + tableIndex32.ToString() + "," + tlindx.ToString()
                                     + ",'" + SqlText(picking) + "'";
                                 DBClient.NonQuery(strsql, Settings.Default.eshopConnectionString);
                             }
-                            catch (Exception) { }
+                            catch (Exception) { throw; }
                         }
                     }
                 }
@@ -365,7 +366,7 @@ namespace DALRAFEN
                 {
                     ds = Tiger.Common.DBClient.GetDBData(sql, conn);
                 }
-                catch (Exception) { return false; }
+                catch (Exception) { return result; }
                 if (ds != null && ds.Tables[0].Rows.Count > 0)
                 {
                     DALRAFEN.VJPickTableAdapters.vjpikdTableAdapter vjpikda = new DALRAFEN.VJPickTableAdapters.vjpikdTableAdapter();
@@ -625,9 +626,8 @@ namespace DALRAFEN
 
                 vta.Update(gsDt);
                 
-                // The times are formatted with the current culture's DateTime.ToString(), so the
-                // text the procedure receives depends on that culture.
-                string strsql = "es_vj_UpdateAutoTxnt '" + SqlText(shopID) + "', '" + SqlText(txnt) + "', '" + startTime.ToString() + "', '" + endTime.ToString() + "'";
+                // The times are written as yyyy-MM-dd HH:mm:ss, whatever the current culture.
+                string strsql = "es_vj_UpdateAutoTxnt '" + SqlText(shopID) + "', '" + SqlText(txnt) + "', '" + startTime.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + endTime.ToString("yyyy-MM-dd HH:mm:ss") + "'";
                 DBClient.NonQuery(strsql);               
                 // "Y" marks this as an order of type VJ, unlike the short GenPicking form.
                 GenPicking(shopID, txnt, "Y");
@@ -638,9 +638,9 @@ namespace DALRAFEN
                 int rqty = 0;
                 foreach (DataRow _r in _dsPick.Tables[0].Rows)
                 {
-                    // Picking numbers are joined with no separator, and the same string is sent to
+                    // Picking numbers are joined with commas, and the same string is sent to
                     // es_vj_getDifference.
-                    pickings += _r["picking"].ToString();
+                    pickings += (pickings.Length > 0 ? "," : "") + _r["picking"].ToString();
                     rqty += Convert.ToInt32(_r["rqty"]);
                 }
                 string erros = string.Empty;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using Tiger.Common;
 using Xunit;
 
@@ -112,6 +113,22 @@ namespace DALRAFEN.Tests
             Assert.Empty(Db.Calls("Tiger0", "es_vj_PB_GenPicking"));
             Assert.Equal(new[] { "O'N|R'15|CA199|Tiger132-3x3500|A1,A2,A3|7", "O'N|R'15|CW001|Tiger4-1x10|B1|7" }, Db.Calls("eshop", "es_vj_PB_UpdateReplPick"));
             Assert.Equal(new[] { "O'N|R'15|X'1,X2|7|Tiger132-3x3500", "O'N|R'15|X'1,X2|7|Tiger4-1x10" }, Db.Calls("eshop", "es_vj_PB_Updatevjconh"));
+        }
+
+        // J13、J15：仓库库生成执货单失败时报错，不当作生成成功
+        [Fact]
+        public void GenPicking_WarehouseFailure_Throws()
+        {
+            Warehouses();
+            Db.Exec("Tiger4", "delete from stub_procs where name='es_vj_PB_GenPicking'");
+            Db.Proc("Tiger0", "es_vj_PB_GenCon", "select 1");
+            foreach (string n in new[] { "es_vj_PB_UpdateReplCon", "es_vj_PB_Updatevjconh" })
+                Db.Proc("eshop", n, "select 1");
+            Db.Proc("eshop", "es_vj_PB_GetReplDetail", Repl);
+            Db.Proc("eshop", "es_vj_PB_GenskxfohPick", Repl);
+
+            Assert.Contains("es_vj_PB_GenPicking", Assert.Throws<SqlException>(() => Pb.GenPicking("O'N", "R9")).Message);
+            Assert.Contains("es_vj_PB_GenPicking", Assert.Throws<SqlException>(() => Pb.GenPickingBySkxfih("O'N", "R10", SystemFunction.MakeCacheTable(1))).Message);
         }
 
         // J16：新箱号接在最大的数字箱号之后（没有明细时从 1 起），已有的送货单箱不重复，表头箱数更新
@@ -249,7 +266,7 @@ namespace DALRAFEN.Tests
             Pb.AutoGenPicking("S'21", "", s, e, "O'N21", dt, "(夜)");
 
             Assert.Equal(new[] { "S'21" }, Db.Calls("eshop", "es_vj_newtxnt"));
-            Assert.Equal(new[] { "S'21|V21|" + s + "|" + e }, Db.Calls("eshop", "es_vj_UpdateAutoTxnt"));
+            Assert.Equal(new[] { "S'21|V21|2024-01-05 08:00:00|2024-01-05 10:00:00" }, Db.Calls("eshop", "es_vj_UpdateAutoTxnt"));
             Assert.Equal(new[] { "S'21|V21|Y" }, Db.Calls("eshop", "es_vj_PB_GetReplDetail"));
             Assert.Equal(new[] { "CA199|S'21|K'9x5,TRUE011234x2,ZZZZZZZZ0015678x3" }, Db.Calls("Tiger132", "es_vj_PB_GenPicking"));
             Assert.Equal(new[] { "S'21|V21|O'N21" }, Db.Calls("eshop", "es_vj_UpdateOrder"));
