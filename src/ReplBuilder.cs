@@ -311,7 +311,7 @@ namespace DALRAFEN
             DALRAFEN.VJSkunTableAdapters.vjskunTableAdapter ad = new DALRAFEN.VJSkunTableAdapters.vjskunTableAdapter();
             VJSkun ds = new VJSkun();
 
-            ad.FillByShop(ds.vjskun, shop);
+            ad.Fill(ds.vjskun);
             VJSkun.vjskunDataTable dt = ds.vjskun;
             for (Int32 i = 0; i < dsSku.Tables[0].Rows.Count; i++)
             {
@@ -1170,7 +1170,7 @@ namespace DALRAFEN
 
             // Header names are looked for in row 12, and data starts at row 13. The column loop
             // stops once both the barcode and quantity columns are found.
-            for (int i = 1; i < sheet.Cells.Count; i++)
+            for (int i = 1; i < sheet.Columns.Count; i++)
             {
                 rng = sheet.Cells[nStartRow, i];
                 if (rng.Text != null)
@@ -1208,7 +1208,7 @@ namespace DALRAFEN
                 }
 
                 string MerchantSKU = string.Empty;
-                // A blank or non-numeric quantity stays -1 and is used as is.
+                // A blank or non-numeric quantity stays -1.
                 int QTY = -1;
 
                 if (rngMe.Value2 != null)
@@ -1219,6 +1219,10 @@ namespace DALRAFEN
                     if (SystemFunction.IsNumeric(tmp))
                         QTY = Convert.ToInt32(tmp);
                 }
+
+                // Lines without a barcode or a numeric quantity are skipped.
+                if (MerchantSKU.Length == 0 || QTY == -1)
+                    continue;
 
                 // Every line from this sheet is booked as coming from shop CA199.
                 string fromShop = "CA199";
@@ -1264,8 +1268,8 @@ namespace DALRAFEN
             VJRepl.vjreplDataTable replTable = GetVjreplByShopTxnt(shop, newtxnt);
 
 
-            // The first sheet must be named Sheet1. If the OLE DB query fails, DoOleSql returns a
-            // DataSet with no tables, and Tables[0] then throws.
+            // The first sheet must be named Sheet1. If the OLE DB query fails, DoOleSql passes the
+            // provider's error on.
             string strSql = "select * from [Sheet1$]";
             DataSet dsExcel = DoOleSql(strSql, fileName);
 
@@ -1356,11 +1360,13 @@ namespace DALRAFEN
             // any row is read.
             if (BeginDate.Length == 0 || EndDate.Length == 0)
             {
+                _excelObj.CurrentWorkbook.Close(false, fileName, _excelObj._objOpt);
                 throw new Exception("找不到开始时间 或 结束时间， 请检查导入到excel文件");
             }
 
             if (!SystemFunction.IsDate(BeginDate))
             {
+                _excelObj.CurrentWorkbook.Close(false, fileName, _excelObj._objOpt);
                 throw new Exception("无效开始时间， 请检查导入到excel文件");
             }
 
@@ -1369,6 +1375,7 @@ namespace DALRAFEN
 
             if (!SystemFunction.IsDate(EndDate))
             {
+                _excelObj.CurrentWorkbook.Close(false, fileName, _excelObj._objOpt);
                 throw new Exception("无效结束时间， 请检查导入到excel文件");
             }
 
@@ -1433,15 +1440,17 @@ namespace DALRAFEN
                         QTY = Convert.ToInt32(tmp);
                 }
 
-                // A bad SKU or quantity on any row throws. Nothing has been saved at that point,
-                // but the workbook stays open.
+                // A bad SKU or quantity on any row closes the workbook and throws. Nothing has been
+                // saved at that point.
                 if (ShopID.Length == 0)
                 {
+                    _excelObj.CurrentWorkbook.Close(false, fileName, _excelObj._objOpt);
                     throw new Exception("行" + i.ToString() + " 无效sku， 请检查导入到excel文件");
                 }
 
                 if (QTY == -1)
                 {
+                    _excelObj.CurrentWorkbook.Close(false, fileName, _excelObj._objOpt);
                     throw new Exception("行" + i.ToString() + " 无效件数， 请检查导入到excel文件");
                 }
 
@@ -1478,9 +1487,8 @@ namespace DALRAFEN
             _excelObj.CurrentWorkbook.Close(false, fileName, _excelObj._objOpt);
             ad.Update(replTable);
 
-            // The dates are written in the current culture's DateTime.ToString format, so the
-            // procedure must parse that format.
-            string Sql = "es_vj_UpdateAutoTxnt '" + SqlText(shop) + "', '" + SqlText(newtxnt) + "', '" + dt1.ToString() + "', '" + dt2.ToString() + "'";
+            // The dates are written as yyyy-MM-dd HH:mm:ss, whatever the current culture.
+            string Sql = "es_vj_UpdateAutoTxnt '" + SqlText(shop) + "', '" + SqlText(newtxnt) + "', '" + dt1.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + dt2.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             DBClient.NonQuery(Sql);
 
             // Picking is generated after the period is saved and before the order position is
@@ -1508,7 +1516,7 @@ namespace DALRAFEN
 
             DALRAFEN.VJSkunTableAdapters.vjskunTableAdapter ad1 = new DALRAFEN.VJSkunTableAdapters.vjskunTableAdapter();
             VJSkun ds1 = new VJSkun();
-            ad1.FillByShop(ds1.vjskun, shop);
+            ad1.Fill(ds1.vjskun);
             VJSkun.vjskunDataTable dt1 = ds1.vjskun;
             for (Int32 i = 0; i < dsSku.Tables[0].Rows.Count; i++)
             {
@@ -1685,8 +1693,8 @@ namespace DALRAFEN
                 if (rng1.Value2 != null)
                     giosku = rng1.Text.ToString().Trim();
 
-                // parentID is not cleared between rows, so an empty parent cell takes the value of
-                // the row above.
+                // parentID is cleared for each row, so an empty parent cell stays empty.
+                parentID = string.Empty;
                 if (shop == "CID02" || shop == "CIA02")
                 {
                         if (rngFile.Value2 != null)
@@ -1792,8 +1800,7 @@ namespace DALRAFEN
                 rngEan = sheet.Cells[i, eanCol];
                    
 
-                // A row needs snsku, name and skun, and ean may be empty. The ean variable is not
-                // cleared, though, so an empty ean cell repeats the previous row's ean.
+                // A row needs snsku, name and skun, and ean may be empty.
                 if (rngSnSku.Value2 == null || rngName.Value2 == null || rngSkun.Value2==null)
                 {
                     iBlankRow++;
@@ -1811,6 +1818,7 @@ namespace DALRAFEN
 
                 if (rngSkun.Value2 != null)
                     skun = rngSkun.Text.ToString().Trim();
+                ean = string.Empty;
                 if (rngEan.Value2 != null)
                     ean = rngEan.Text.ToString().Trim();
 
@@ -2430,13 +2438,13 @@ namespace DALRAFEN
             DataSet ds = new DataSet();
             try
             {
-                // Errors are written to the console and swallowed. The caller gets an empty
-                // DataSet and has to check it.
+                // Errors are written to the console and passed on to the caller.
                 da.Fill(ds, "ExcelInfo");
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                throw;
             }
             return ds;
         }
@@ -2459,9 +2467,9 @@ namespace DALRAFEN
             // gives 302 + 5 = 307, which is above the default 300, so the image gets shrunk.
             long size = long.Parse(fi.Length.ToString()) / 1024 + 5;
 
-            // The target name puts the size before the extension. For example, "a.jpg" with 300
-            // becomes "a_300K.jpg". Only the lowercase ".jpg" text is replaced.
-            string targetfile = filename.Replace(".jpg", "_" + targetsize + "K.jpg");
+            // The target name puts the size before the extension. For example, "a.jpg" or "a.JPG"
+            // with 300 becomes "a_300K.jpg".
+            string targetfile = Path.ChangeExtension(filename, null) + "_" + targetsize + "K.jpg";
 
             int qua = 95;
             // A target file left by an earlier call is returned as is, and its size is not checked

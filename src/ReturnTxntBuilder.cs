@@ -659,8 +659,9 @@ namespace DALRAFEN
 
         protected DataSet DoOleSql(string sql, string filename)
         {
-            // HDR=no means the first row is not used as column names by the provider.
-            string strCon = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filename + "; Extended Properties='Excel 8.0;HDR=no;IMEX=0'";
+            // HDR=yes means the first row names the columns (gsku, vjsku, type, qty) that
+            // ImportExcelByOleDB reads.
+            string strCon = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filename + "; Extended Properties='Excel 8.0;HDR=yes;IMEX=0'";
 
             System.Data.OleDb.OleDbDataAdapter myCommand = new System.Data.OleDb.OleDbDataAdapter(sql, strCon);
             DataSet myDataSet = new DataSet();
@@ -671,6 +672,7 @@ namespace DALRAFEN
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                throw;
             }
             return myDataSet;
         }

@@ -51,10 +51,10 @@ namespace DALRAFEN.VJSkunTableAdapters
 {
     public class vjskunTableAdapter : TypedTableAdapter<VJSkun.vjskunDataTable>
     {
-        /// <summary>where vjshop=@vjshop</summary>
-        public int FillByShop(VJSkun.vjskunDataTable dataTable, string shop)
+        /// <summary>全表：平台 SKU 在哪个店下都只有一行</summary>
+        public int Fill(VJSkun.vjskunDataTable dataTable)
         {
-            return FillBy(dataTable, "vjshop", shop);
+            return FillBy(dataTable, null);
         }
     }
 }

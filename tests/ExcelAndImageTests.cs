@@ -36,7 +36,7 @@ namespace DALRAFEN.Tests
         public void CheckSize_ShrinksLargeJpegToWidthAndTarget_KeepsSmallOne()
         {
             string dir = TempDir();
-            string big = Path.Combine(dir, "big.jpg");
+            string big = Path.Combine(dir, "big.JPG");
             SaveNoise(big, 1600, 1200);
             Assert.True(new FileInfo(big).Length > 300 * 1024);
 

@@ -217,8 +217,9 @@ namespace DALRAFEN.Tests
             Row(s, 13, 1, "ABCDEFGH1234", 2);
             Row(s, 14, 2, "ZZZZZZZZ9999", 4);
             Row(s, 15, 3, "ABCDEFGH1234", 3);
-            Row(s, 16, "合计", null, 9);
-            Row(s, 17, 4, "YYYYYYYY1111", 1);
+            Row(s, 16, 4, "ZZZZZZZZ9999", "x");
+            Row(s, 18, "合计", null, 9);
+            Row(s, 19, 5, "YYYYYYYY1111", 1);
 
             R.ImportCID08Txnt("O'N", "T36", Save(s, "c.xlsx"));
 
@@ -252,7 +253,7 @@ namespace DALRAFEN.Tests
 
             Assert.Equal(new[] { "CA199|ABCDEFGH0011234|3", "CA199|SKU-7|3" },
                 Rows("select vltshp, vlskun, vlquty from vjrepl where vlshop='O''N' and vltxnt='T38' order by vlskun"));
-            Assert.Equal(new[] { "es_vj_UpdateAutoTxnt|O'N|T38|" + new DateTime(2024, 1, 5) + "|" + new DateTime(2024, 1, 31),
+            Assert.Equal(new[] { "es_vj_UpdateAutoTxnt|O'N|T38|2024-01-05 00:00:00|2024-01-31 00:00:00",
                 "es_vj_PB_GetReplDetail|O'N|T38|Y", "es_vj_UpdateOrder|O'N|T38|O'P" },
                 Rows("select name, args from calls order by rowid"));
         }
@@ -273,16 +274,16 @@ namespace DALRAFEN.Tests
         public void ImportBarCodeForSuNing_UpsertsLskuAndSkun_ThenFillUnskun()
         {
             Db.Exec("eshop", "delete from vjlsku where vlshop='O''N'; delete from vjskun where vjjsku in ('SN1','SN2');"
-                + "insert into vjlsku values ('O''N','ABC0011234','OLD','旧','111'); insert into vjskun values ('SN1','x','OLD','O''N')");
+                + "insert into vjlsku values ('O''N','ABC0011234','OLD','旧','111'); insert into vjskun values ('SN1','x','OLD','O''N'),('SN2','y','OLD','CID09')");
             Db.Recorder("eshop", "es_vj_FillUnskun", 1, null);
             ISheet s = Sheet();
             Row(s, 1, "SKUN", "snsku", "name", "ean");
             Row(s, 2, "ABC0011234", "SN1", "名1", "6901");
-            Row(s, 3, "XYZ0015678", "SN2", "名'2", "6902");
+            Row(s, 3, "XYZ0015678", "SN2", "名'2");
 
             R.ImportBarCodeForSuNing("O'N", Save(s, "b.xlsx"));
 
-            Assert.Equal(new[] { "ABC0011234|SN1|名1|6901", "XYZ0015678|SN2|名'2|6902" },
+            Assert.Equal(new[] { "ABC0011234|SN1|名1|6901", "XYZ0015678|SN2|名'2|" },
                 Rows("select vlgsku, vljsku, vlname, vljean from vjlsku where vlshop='O''N' order by vlgsku"));
             Assert.Equal(new[] { "SN1||ABC0011234", "SN2||XYZ0015678" },
                 Rows("select vjjsku, vjname, vjgsku from vjskun where vjshop='O''N' order by vjjsku"));

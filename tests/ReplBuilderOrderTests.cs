@@ -148,7 +148,7 @@ namespace DALRAFEN.Tests
         [Fact]
         public void ImportSku_MapsSheetRowsIntoVjskun_ThenFillsUnskun()
         {
-            Db.Exec(E, "delete from vjskun where vjjsku like 'W3U%'; insert into vjskun values ('W3U2','old','x','CID02'),('W3U6','old','x','CID02')");
+            Db.Exec(E, "delete from vjskun where vjjsku like 'W3U%'; insert into vjskun values ('W3U2','old','x','CID02'),('W3U6','old','x','CID09')");
             Db.Proc(E, "es_photojob_getstyle", "select @p1 || '9' where @p1 like 'A%'");
             Db.Recorder(E, "es_vj_FillUnskun", 1, null);
             string file = Book(new[] { "SKU", "*UID", "GioSku", "parent_asin" },

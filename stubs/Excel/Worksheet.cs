@@ -101,7 +101,8 @@ namespace Microsoft.Office.Interop.Excel
             _count = count;
         }
 
-        public int Count { get { return (int)Math.Min(_count, int.MaxValue); } }
+        /// <summary>As in Excel, a range of more cells than an int holds (a whole .xlsx sheet) throws.</summary>
+        public int Count { get { return checked((int)_count); } }
 
         /// <summary>1-based, relative to this range; the column may be a number or letters such as "L".</summary>
         public Range this[object rowIndex, object columnIndex]
