@@ -77,8 +77,8 @@ namespace DALRAFEN
                 string aa = urlRange.Value2.ToString();
                 // The URL cell is cleared before the check, so a non-http value is wiped as well.
                 urlRange.Value2 = string.Empty;
-                // The ordinal check is case-sensitive, so "HTTP:" and "https:" links are skipped.
-                if (string.IsNullOrEmpty(aa) || !aa.StartsWith("http:", StringComparison.Ordinal)) continue;
+                // http: and https: links are taken in any case.
+                if (string.IsNullOrEmpty(aa) || !(aa.StartsWith("http:", StringComparison.OrdinalIgnoreCase) || aa.StartsWith("https:", StringComparison.OrdinalIgnoreCase))) continue;
                 
                 pictureRange.Select();
                 if (firstRange == null)
@@ -116,6 +116,7 @@ namespace DALRAFEN
             ReleaseObj(_exlWorkbook);
             ReleaseObj(_exlWorkbooks);
             ReleaseObj(_exlApp);
+            _exlApp = null;
             GC.Collect();  
             GC.WaitForPendingFinalizers();  
 
